@@ -1,0 +1,8 @@
+namespace Quabedor.Communication
+{
+	public interface IConnectionInfo
+	{
+		string ToString();
+		CommType CommType{get;}
+	}
+}

@@ -1,0 +1,3 @@
+namespace Quabedor.Communication.Connection2
+{
+}
