@@ -9,4 +9,5 @@ namespace Quabedor.Communication
 
 	public enum StopBits{One=1,Two=2}
 	public enum Parity{None=0,Even=1,Odd=2,Mark=3,Space=4}
+	public enum PortStates { Open, Closed, Closing, Opening }
 }

@@ -19,7 +19,6 @@ namespace Quabedor.Communication.Connection2
 	public delegate void OnConnectionsStatusHandler(object sender, EventArgs e);
 	public delegate void OnOutputBufferEmptyHandler(object sender, EventArgs e);
 
-	public enum PortStates { Open, Closed, Closing, Opening }
 
 	public interface IPort
 	{
@@ -42,6 +41,10 @@ namespace Quabedor.Communication.Connection2
 
 		int InBufferSize{get; set;}
 		int OutBufferSize{get; set;}
+	}
+
+	public interface ISerialPort : ISerialCommParams, IPort
+	{
 	}
 
 	internal interface INetworkPort : IPort

@@ -19,6 +19,21 @@ namespace Quabedor.Communication.Connection2
 		PortStates _portState = Communication.PortStates.Closed;
 		#endregion
 
+		public SaxSerialPort(int port, int baudRate, Quabedor.Communication.DataBits dataBits, StopBits stopBits, Quabedor.Communication.Parity parity, Quabedor.Communication.FlowControl flowControl)
+		{
+			this._serial = new CommStudio.Connections.SerialConnection();
+			this._serialOptions = new CommStudio.Connections.SerialOptions();
+			this.CommPort = port;
+			this.BaudRate = baudRate;
+			this.DataBits = dataBits;
+			this.StopBits = stopBits;
+			this.Parity = parity;
+			this.FlowControl = flowControl;
+			this._inBufferSize = 4096;
+			this._outBufferSize = 4096;
+			this.AttachEvents();
+		}
+
 		#region Public Members
 		#region Events
 		public event System.EventHandler ReadyToSend;
