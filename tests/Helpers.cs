@@ -1,0 +1,68 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Communication.Tests
+{
+    static class Helpers
+    {
+        public static void WaitFor(Func<bool> condition, int seconds = 10)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Thread.Sleep(20);
+            }
+        }
+
+        public static Process Start(string file, string arguments)
+        {
+            var info = new ProcessStartInfo(file, arguments) { UseShellExecute = false };
+            return Process.Start(info);
+        }
+
+        public static void Stop(Process process)
+        {
+            if (!process.HasExited)
+                process.Kill();
+            process.WaitForExit();
+        }
+
+        // a listener on a port that fits the short that ConnectionManager takes
+        public static TcpListener Listen()
+        {
+            var random = new Random();
+            while (true)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, random.Next(20000, 32000));
+                try
+                {
+                    listener.Start();
+                    return listener;
+                }
+                catch (SocketException)
+                {
+                }
+            }
+        }
+
+        public static int Port(this TcpListener listener)
+        {
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
+        public static string TempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+    }
+}
