@@ -53,6 +53,15 @@ namespace Communication.Tests
             }
         }
 
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = listener.Port();
+            listener.Stop();
+            return port;
+        }
+
         public static int Port(this TcpListener listener)
         {
             return ((IPEndPoint)listener.LocalEndpoint).Port;

@@ -9,7 +9,11 @@ using System.Threading;
 
 namespace CommStudio.Connections
 {
-	public enum CommStopBits { Bits_1 = 0, Bits_1_5 = 1, Bits_2 = 2 }
+	public enum CommStopBits
+	{
+		Bits_1 = 0, Bits_1_5 = 1, Bits_2 = 2,
+		StopbitsOne = Bits_1, StopbitsOnePointFive = Bits_1_5, StopbitsTwo = Bits_2
+	}
 
 	public enum Parity { None, Odd, Even, Mark, Space }
 
@@ -98,6 +102,12 @@ namespace CommStudio.Connections
 				throw new InvalidOperationException("Connection is not open");
 			this._stream.Write(buffer, offset, count);
 			this._stream.Flush();
+		}
+
+		public void Write(string text)
+		{
+			byte[] data = System.Text.Encoding.Default.GetBytes(text);
+			this.Write(data, 0, data.Length);
 		}
 
 		public int Read(byte[] buffer, int offset, int count)

@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using Quabedor.Communication;
+using Quabedor.Communication.FileTransfers;
+using Xunit;
+
+namespace Communication.Tests
+{
+    public class FileTransferTests
+    {
+        static byte[] RandomFile(string path, int size)
+        {
+            var data = new byte[size];
+            new Random().NextBytes(data);
+            File.WriteAllBytes(path, data);
+            return data;
+        }
+
+        [Fact]
+        public void ZModemUploadsAndDownloadsOverSerial()
+        {
+            string dir = Helpers.TempDir(), device = Helpers.TempDir();
+            byte[] up = RandomFile(dir + "/up.bin", 30000), down = RandomFile(device + "/down.bin", 20000);
+            var socat = Helpers.Start("socat", string.Format("pty,raw,echo=0,link={0}/COM3 SYSTEM:'cd {1}; while read -r cmd; do $cmd; done'", dir, device));
+            try
+            {
+                Helpers.WaitFor(() => File.Exists(dir + "/COM3"));
+                Environment.SetEnvironmentVariable("COM3", dir + "/COM3");
+                IFileTransfer transfer = FileTransferManager.CreateFileTransfer(
+                    new SerialInfo("COM3", 115200, DataBits.Eight, StopBits.One, Parity.None, FlowControl.None));
+                bool started = false, completed = false;
+                long progress = 0;
+                transfer.OnFileTransferStarted += (s, e) => started = true;
+                transfer.OnFileTransferCompleted += (s, e) => completed = true;
+                transfer.OnTransfer += (s, e) => progress = Math.Max(progress, e.BytesTransferred);
+                transfer.Tasks.Add(new ZModemTransferTask(dir + "/up.bin", FileTransferDirections.Up, "rz -y\n"));
+                transfer.Tasks.Add(new ZModemTransferTask(dir + "/got.bin", FileTransferDirections.Down, "sz down.bin\n"));
+
+                transfer.Transfer();
+
+                Assert.Equal(up, File.ReadAllBytes(device + "/up.bin"));
+                Assert.Equal(down, File.ReadAllBytes(dir + "/got.bin"));
+                Assert.True(started && completed);
+                Assert.True(progress > 0);
+            }
+            finally
+            {
+                Helpers.Stop(socat);
+            }
+        }
+
+        [Fact]
+        public void ZModemRefusesUploadOfMissingFile()
+        {
+            Assert.Throws<Exception>(() => new ZModemTransferTask("/no/such/file", FileTransferDirections.Up, "rz -y\n"));
+        }
+
+        [Fact]
+        public void FtpUploadsAndDownloads()
+        {
+            string dir = Helpers.TempDir(), server = Helpers.TempDir();
+            byte[] up = RandomFile(dir + "/up.bin", 100000), down = RandomFile(server + "/remote.bin", 50000);
+            int port = Helpers.FreePort();
+            var ftpd = Helpers.Start("/usr/bin/python3", string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -w -d {1} -u user -P secret", port, server));
+            try
+            {
+                Helpers.WaitFor(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } });
+                var transfer = (FTPFileTransfer)FileTransferManager.CreateFileTransfer(new NetworkInfo("127.0.0.1", port));
+                transfer.RemotePort = port;
+                transfer.User = "user";
+                transfer.Password = "secret";
+                long progress = 0;
+                transfer.OnTransfer += (s, e) => progress = Math.Max(progress, e.BytesTransferred);
+
+                var error = Assert.Throws<FileTransferException>(() => transfer.Transfer());
+                Assert.Equal(6, error.ErrorCode);
+
+                transfer.Tasks.Add(new FTPTransferTask(dir + "/up.bin", "up.bin", FileTransferDirections.Up));
+                transfer.Tasks.Add(new FTPTransferTask(dir + "/got.bin", "remote.bin", FileTransferDirections.Down));
+                transfer.Transfer();
+                Assert.Equal(up, File.ReadAllBytes(server + "/up.bin"));
+                Assert.Equal(down, File.ReadAllBytes(dir + "/got.bin"));
+                Assert.Equal(100000, progress);
+
+                transfer.Password = "wrong";
+                transfer.Tasks.Add(new FTPTransferTask(dir + "/up.bin", "again.bin", FileTransferDirections.Up));
+                error = Assert.Throws<FileTransferException>(() => transfer.Transfer());
+                Assert.Equal(7, error.ErrorCode);
+                Assert.False(File.Exists(server + "/again.bin"));
+            }
+            finally
+            {
+                Helpers.Stop(ftpd);
+            }
+        }
+    }
+}
