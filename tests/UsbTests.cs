@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using SelneRen.USP.Communication;
+using Xunit;
+
+namespace Communication.Tests
+{
+    public class UsbTests
+    {
+        static Thread WaitingThread(USB usb, string name)
+        {
+            return (Thread)typeof(USB).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(usb);
+        }
+
+        [Fact]
+        public void RepliesReachTheHandlerFromTheWaitingThread()
+        {
+            var usb = new USB();
+            Assert.False(usb.ToPort("PING", 0));
+
+            usb.SetConnectionParameters(USB.THERMO_VID, USB.VARIOSKAN_PID, "SN");
+            var replies = new List<string>();
+            var raisedOn = new List<Thread>();
+            g_eFromPort handler = message => { lock (replies) { replies.Add(message); raisedOn.Add(Thread.CurrentThread); } };
+            usb.m_eventFromPort += handler;
+            Assert.True(usb.Connect());
+            Assert.True(usb.ToPort("READ 1", 0));
+            Assert.True(usb.ToPort("READ 2\r\n", 0));
+            Helpers.WaitFor(() => { lock (replies) return string.Concat(replies) == "ACK READ 1\r\nACK READ 2\r\n"; });
+            Assert.All(raisedOn, thread => Assert.Same(WaitingThread(usb, "m_wait_response_thread"), thread));
+
+            usb.m_eventFromPort -= handler;
+            Assert.True(usb.ToPort("READ 3", 0));
+            Thread.Sleep(100);
+            Assert.Equal("ACK READ 3\r\n", usb.FromPort());
+            Assert.Equal("", usb.FromPort());
+
+            Assert.True(usb.Disconnect());
+            Assert.True(WaitingThread(usb, "m_wait_response_thread").Join(2000));
+            Assert.True(WaitingThread(usb, "m_wait_error_thread").Join(2000));
+            Assert.False(usb.ToPort("READ 4", 0));
+        }
+    }
+}
