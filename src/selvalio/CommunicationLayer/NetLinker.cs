@@ -7,6 +7,7 @@ using Zalrilia.Apis.Data;
 using Zalrilia.Diagnostics;
 using EPMTradeLib;
 using FileLog = Zalrilia.Diagnostics.AddinConsole.FileLog;
+using Function = Zalrilia.Apis.Communication.AppFunctionCode;
 
 namespace Zalrilia.Apis.Communication {
     public partial class NetLinker : Component {

@@ -34,13 +34,13 @@ namespace Zalrilia.Apis.Communication
             {
                 Row row = new RowClass();
                 Items items = new ItemsClass();
-                Item newitem = new ItemClass();
                 int nCnt = 0;
                 int nLen = values.Length;
                 foreach (KeyValuePair<string, EnumDataItemType> row_element in packtype)
                 {
                     if (nCnt >= nLen) break;
                     if (values[nCnt] == null) values[nCnt] = "";
+                    Item newitem = new ItemClass();
                     newitem.Key = row_element.Key;
                     newitem.Value = values[nCnt];
                     newitem.Type = row_element.Value;
