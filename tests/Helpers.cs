@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -26,6 +27,23 @@ namespace Communication.Tests
         {
             var info = new ProcessStartInfo(file, arguments) { UseShellExecute = false };
             return Process.Start(info);
+        }
+
+        // the message-service and Evritra stand-in (stubs/MessageServer) on the ports tests/App.config names
+        public static Process StartMessageServer(string dataFile, List<string> output)
+        {
+            var server = new Process();
+            server.StartInfo = new ProcessStartInfo("mono", "MessageServer.exe 28481 28482 " + dataFile)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+            };
+            server.OutputDataReceived += (s, e) => { lock (output) output.Add(e.Data); };
+            server.Start();
+            server.BeginOutputReadLine();
+            WaitFor(() => { lock (output) return output.Contains("listening"); });
+            return server;
         }
 
         public static void Stop(Process process)

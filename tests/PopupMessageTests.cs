@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -163,15 +162,10 @@ namespace Communication.Tests
             File.WriteAllText(data, "<Messages><Message ID='1' Title='Old' Content='seen' WebLink='' />" +
                 "<Message ID='2' Title='Remote' Content='from the service' WebLink='http://127.0.0.1:9/r' /></Messages>");
             new AdMessage(1, "Old", "seen", "", true, DateTime.Now).Insert();
-            var server = new Process { StartInfo = new ProcessStartInfo("mono", "MessageServer.exe 28481 " + data)
-                { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory } };
             var output = new List<string>();
-            server.OutputDataReceived += (s, e) => { lock (output) output.Add(e.Data); };
-            server.Start();
-            server.BeginOutputReadLine();
+            var server = Helpers.StartMessageServer(data, output);
             try
             {
-                Helpers.WaitFor(() => { lock (output) return output.Contains("listening"); });
                 var reader = OnUi(() => new AdMessageReader(500));
                 var window = Window("Remote");
                 Assert.Equal(new[] { "Remote", "from the service" }, Texts<Label>(window));

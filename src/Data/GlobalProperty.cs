@@ -17,11 +17,17 @@ namespace Evvitor.PCCarer.Client.Framework
         private GlobalProperty()
         {
             PopupMessage = ConfigurationManager.AppSettings["PopupMessage"] != "false";
+            EvritraServerURL = ConfigurationManager.AppSettings["EvritraServerURL"];
         }
 
         /// <summary>
         /// 是否弹出消息(默认弹出)
         /// </summary>
         public bool PopupMessage { get; set; }
+
+        /// <summary>
+        /// Evritra机器信息服务器地址
+        /// </summary>
+        public string EvritraServerURL { get; set; }
     }
 }

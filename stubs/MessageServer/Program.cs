@@ -2,11 +2,14 @@
 // with basicHttpBinding at http://127.0.0.1:PORT/MessageService.asmx and serves the <Message ID Title
 // Content WebLink/> elements of its data file, answering GetMessages with each message whose ID is not
 // in the list sent. It prints one line a call.
-// Usage: mono MessageServer.exe PORT DATAFILE
+// It stands in for the Evritra machine-info server too: a GET of http://127.0.0.1:EVRITRA_PORT/Evritra/?sn=SN
+// answers, encoded GB2312, the Info of the data file's <Machine SN Info/> element for that serial number.
+// Usage: mono MessageServer.exe PORT EVRITRA_PORT DATAFILE
 using System;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.ServiceModel;
-using System.Threading;
 using System.Xml.Linq;
 using Evvitor.PCCarer.Client.Framework.Communication.MessageService;
 
@@ -27,12 +30,26 @@ namespace Evvitor.PCCarer.Stubs
 
         public static void Main(string[] args)
         {
-            dataFile = args[1];
+            dataFile = args[2];
             ServiceHost host = new ServiceHost(typeof(MessageServer), new Uri("http://127.0.0.1:" + args[0] + "/"));
             host.AddServiceEndpoint(typeof(MessageServiceSoap), new BasicHttpBinding(), "MessageService.asmx");
             host.Open();
+            HttpListener evritra = new HttpListener();
+            evritra.Prefixes.Add("http://127.0.0.1:" + args[1] + "/Evritra/");
+            evritra.Start();
             Console.WriteLine("listening");
-            Thread.Sleep(Timeout.Infinite);
+            while (true)
+            {
+                HttpListenerContext context = evritra.GetContext();
+                string sn = context.Request.QueryString["sn"];
+                string info = XElement.Load(dataFile).Elements("Machine").Where(e => (string)e.Attribute("SN") == sn)
+                    .Select(e => (string)e.Attribute("Info")).FirstOrDefault();
+                Console.WriteLine("Evritra sn {0} {1}", sn, info == null ? "unknown" : "answered");
+                context.Response.StatusCode = info == null ? 404 : 200;
+                byte[] body = Encoding.GetEncoding("GB2312").GetBytes(info ?? string.Empty);
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
         }
     }
 }
