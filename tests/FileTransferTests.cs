@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using Quabedor.Communication;
 using Quabedor.Communication.FileTransfers;
 using Xunit;
@@ -21,7 +22,6 @@ namespace Communication.Tests
         public void ZModemUploadsAndDownloadsOverSerial()
         {
             string dir = Helpers.TempDir(), device = Helpers.TempDir();
-            byte[] up = RandomFile(dir + "/up.bin", 30000), down = RandomFile(device + "/down.bin", 20000);
             var socat = Helpers.Start("socat", string.Format("pty,raw,echo=0,link={0}/COM3 SYSTEM:'cd {1}; while read -r cmd; do $cmd; done'", dir, device));
             try
             {
@@ -34,12 +34,19 @@ namespace Communication.Tests
                 transfer.OnFileTransferStarted += (s, e) => started = true;
                 transfer.OnFileTransferCompleted += (s, e) => completed = true;
                 transfer.OnTransfer += (s, e) => progress = Math.Max(progress, e.BytesTransferred);
-                transfer.Tasks.Add(new ZModemTransferTask(dir + "/up.bin", FileTransferDirections.Up, "rz -y\n"));
+
+                byte[] down = RandomFile(device + "/down.bin", 20000);
                 transfer.Tasks.Add(new ZModemTransferTask(dir + "/got.bin", FileTransferDirections.Down, "sz down.bin\n"));
+                // one Transfer() after another on one port, each well inside lrzsz's 10 s timeout
+                for (int round = 0; round < 12; round++)
+                {
+                    byte[] up = RandomFile(dir + "/up" + round, 20000);
+                    transfer.Tasks.Add(new ZModemTransferTask(dir + "/up" + round, FileTransferDirections.Up, "rz -y\n"));
 
-                transfer.Transfer();
+                    Assert.True(Task.Run(() => transfer.Transfer()).Wait(5000), "round " + round + " stalled");
 
-                Assert.Equal(up, File.ReadAllBytes(device + "/up.bin"));
+                    Assert.Equal(up, File.ReadAllBytes(device + "/up" + round));
+                }
                 Assert.Equal(down, File.ReadAllBytes(dir + "/got.bin"));
                 Assert.True(started && completed);
                 Assert.True(progress > 0);

@@ -100,8 +100,12 @@ namespace CommStudio.Connections
 		{
 			if (!this._isOpen)
 				throw new InvalidOperationException("Connection is not open");
-			this._stream.Write(buffer, offset, count);
-			this._stream.Flush();
+			Stream stream = this._stream;
+			lock (stream)	// Mono's FileStream shares one buffer between reads and writes
+			{
+				stream.Write(buffer, offset, count);
+				stream.Flush();
+			}
 		}
 
 		public void Write(string text)
@@ -139,9 +143,13 @@ namespace CommStudio.Connections
 							Thread.Sleep(50);
 						continue;
 					}
-					int n = stream.Read(buffer, 0, buffer.Length);
-					if (n <= 0)
-						continue;
+					int n;
+					lock (stream)
+					{
+						n = stream.Read(buffer, 0, buffer.Length);
+					}
+					if (n <= 0)	// readable but empty: the other end went away
+						throw new IOException("The device is gone");
 					lock (this._received)
 					{
 						this._received.Write(buffer, 0, n);

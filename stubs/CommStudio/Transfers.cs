@@ -118,7 +118,8 @@ namespace CommStudio.Transfers
 				}
 				catch (Exception)
 				{
-					process.Kill();
+					if (!process.HasExited)
+						process.Kill();
 				}
 				process.WaitForExit();
 				lock (this)

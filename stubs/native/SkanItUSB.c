@@ -82,6 +82,8 @@ void SkanItUSBAbort(void *handle)
 void SkanItUSBAttachEvent(void *handle, short usb_event, void *event)
 {
     instrument_t *usb = handle;
+    if (!usb)
+        return;
     pthread_mutex_lock(&usb->lock);
     if (usb_event == SKANITUSB_RECEIVE) {
         usb->receive_event = event;
