@@ -58,6 +58,16 @@ namespace Communication.Tests
             connection.Open();
             Assert.Throws<Exception>(() => connection.Open());
             Assert.Equal("Port already open", reported.Message);
+
+            // two DataReceive handlers: handing data on fails, and the port's error reaches the host
+            reported = null;
+            connection.DataReceive += (s, e) => { };
+            connection.DataReceive += (s, e) => { };
+            using (TcpClient peer = listener.AcceptTcpClient())
+            {
+                peer.GetStream().Write(new byte[] { 1 }, 0, 1);
+                Helpers.WaitFor(() => reported != null);
+            }
             connection.Close();
             listener.Stop();
         }
@@ -99,6 +109,12 @@ namespace Communication.Tests
                 connection.Close();
                 Assert.True(closed);
                 Assert.False(connection.IsOpen());
+
+                // the device end goes away: the host hears of it
+                connection.Open();
+                reported = null;
+                Helpers.Stop(socat);
+                Helpers.WaitFor(() => reported is IOException);
             }
             finally
             {

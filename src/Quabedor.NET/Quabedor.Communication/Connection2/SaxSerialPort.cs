@@ -371,6 +371,7 @@ namespace Quabedor.Communication.Connection2
         {
             if (this.Error != null)
             {
+                this.Error(this, new ErrorEventArgs(e.Error));
             }		
         }
 

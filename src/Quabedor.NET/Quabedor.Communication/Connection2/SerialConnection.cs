@@ -40,6 +40,7 @@ namespace Quabedor.Communication.Connection2
             this._timer.Elapsed += new System.Timers.ElapsedEventHandler(_timer_Elapsed);
             this._port.PortOpen += new PortOpenHandler(_port_PortOpen);
             this._port.PortClose += new PortCloseHandler(_port_PortClose);
+            this._port.Error += new ErrorHandler(_port_Error);
         }
 
         #region Methods
@@ -334,6 +335,14 @@ namespace Quabedor.Communication.Connection2
             if (this.PortClose != null)
             {
                 this.PortClose(this, new EventArgs());
+            }
+        }
+
+        private void _port_Error(object sender, ErrorEventArgs e)
+        {
+            if (this.Error != null)
+            {
+                this.Error(this, e);
             }
         }
         #endregion

@@ -319,6 +319,8 @@ namespace Quabedor.Communication.Connection2 {
 		//propagagte errors
 		private void _port_Error(object sender,	ErrorEventArgs e) {
 
+			if (Error != null)
+					Error(this, e);
 		}
 
 		// PortCloseX
