@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -27,8 +28,8 @@ namespace Communication.Tests
             {
                 Helpers.WaitFor(() => File.Exists(dir + "/COM3"));
                 Environment.SetEnvironmentVariable("COM3", dir + "/COM3");
-                IFileTransfer transfer = FileTransferManager.CreateFileTransfer(
-                    new SerialInfo("COM3", 115200, DataBits.Eight, StopBits.One, Parity.None, FlowControl.None));
+                var port = new SerialInfo("COM3", 115200, DataBits.Eight, StopBits.One, Parity.None, FlowControl.None);
+                IFileTransfer transfer = FileTransferManager.CreateFileTransfer(port);
                 bool started = false, completed = false;
                 long progress = 0;
                 transfer.OnFileTransferStarted += (s, e) => started = true;
@@ -37,16 +38,20 @@ namespace Communication.Tests
 
                 byte[] down = RandomFile(device + "/down.bin", 20000);
                 transfer.Tasks.Add(new ZModemTransferTask(dir + "/got.bin", FileTransferDirections.Down, "sz down.bin\n"));
-                // one Transfer() after another on one port, each well inside lrzsz's 10 s timeout
+                // one Transfer() right after another on one port, each well inside lrzsz's 10 s timeout,
+                // each upload after the first through a transfer of its own; the files are checked after
+                var ups = new List<byte[]>();
                 for (int round = 0; round < 12; round++)
                 {
-                    byte[] up = RandomFile(dir + "/up" + round, 20000);
+                    if (round > 0)
+                        transfer = FileTransferManager.CreateFileTransfer(port);
+                    ups.Add(RandomFile(dir + "/up" + round, 20000));
                     transfer.Tasks.Add(new ZModemTransferTask(dir + "/up" + round, FileTransferDirections.Up, "rz -y\n"));
 
                     Assert.True(Task.Run(() => transfer.Transfer()).Wait(5000), "round " + round + " stalled");
-
-                    Assert.Equal(up, File.ReadAllBytes(device + "/up" + round));
                 }
+                for (int round = 0; round < 12; round++)
+                    Assert.Equal(ups[round], File.ReadAllBytes(device + "/up" + round));
                 Assert.Equal(down, File.ReadAllBytes(dir + "/got.bin"));
                 Assert.True(started && completed);
                 Assert.True(progress > 0);

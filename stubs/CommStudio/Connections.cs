@@ -1,7 +1,8 @@
 // Stand-in for CommStudio (Sax.net's serial library), which no registry serves.
 // Only the members the library calls. Port "COMn" is the device file named by the
 // environment variable COMn (e.g. COM3=/tmp/COM3), else /dev/ttyS{n-1}, opened with a
-// FileStream because Mono's SerialPort cannot open a pseudo-terminal.
+// FileStream because Mono's SerialPort cannot open a pseudo-terminal, and read and written
+// with libc on its handle because Mono's FileStream can hang a write to one.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -46,7 +47,7 @@ namespace CommStudio.Connections
 		public event DataAvailableEventHandler DataAvailable;
 		public event DeviceErrorEventHandler DeviceError;
 
-		private Stream _stream;
+		private FileStream _stream;
 		private MemoryStream _received = new MemoryStream();
 		private volatile bool _isOpen;
 
@@ -60,6 +61,27 @@ namespace CommStudio.Connections
 
 		[DllImport("libc", SetLastError = true)]
 		private static extern int poll([In, Out] PollFd[] fds, uint count, int timeout);
+
+		[DllImport("libc", SetLastError = true)]
+		private static extern unsafe IntPtr read(int fd, byte* buffer, IntPtr count);
+
+		[DllImport("libc", SetLastError = true)]
+		private static extern unsafe IntPtr write(int fd, byte* buffer, IntPtr count);
+
+		// libc's read or write on the stream's handle: Mono's FileStream can spin forever in a write to a pty
+		private static unsafe int Io(bool writing, FileStream stream, byte[] buffer, int offset, int count)
+		{
+			int fd = (int)stream.SafeFileHandle.DangerousGetHandle();
+			fixed (byte* p = buffer)
+			{
+				while (true)
+				{
+					long n = (writing ? write(fd, p + offset, (IntPtr)count) : read(fd, p + offset, (IntPtr)count)).ToInt64();
+					if (n >= 0 || Marshal.GetLastWin32Error() != 4)	// EINTR: again
+						return (int)n;
+				}
+			}
+		}
 
 		protected abstract FileStream OpenStream();
 
@@ -93,18 +115,32 @@ namespace CommStudio.Connections
 
 		public void Close()
 		{
-			this._isOpen = false;
+			FileStream stream = this._stream;
+			if (stream == null)
+				return;	// never opened
+			lock (stream)	// once closed, the reader takes nothing more
+			{
+				this._isOpen = false;
+			}
 		}
 
 		public void Write(byte[] buffer, int offset, int count)
 		{
-			if (!this._isOpen)
+			FileStream stream = this._stream;
+			if (stream == null)
 				throw new InvalidOperationException("Connection is not open");
-			Stream stream = this._stream;
-			lock (stream)	// Mono's FileStream shares one buffer between reads and writes
+			lock (stream)	// one read or write at a time, on a handle that is still open
 			{
-				stream.Write(buffer, offset, count);
-				stream.Flush();
+				if (!this._isOpen || this._stream != stream)
+					throw new InvalidOperationException("Connection is not open");
+				while (count > 0)
+				{
+					int n = Io(true, stream, buffer, offset, count);
+					if (n < 0)
+						throw new IOException("The device cannot be written");
+					offset += n;
+					count -= n;
+				}
 			}
 		}
 
@@ -146,7 +182,9 @@ namespace CommStudio.Connections
 					int n;
 					lock (stream)
 					{
-						n = stream.Read(buffer, 0, buffer.Length);
+						if (!this._isOpen || this._stream != stream)
+							break;	// closed: what the device sends now is the next connection's
+						n = Io(false, stream, buffer, 0, buffer.Length);
 					}
 					if (n <= 0)	// readable but empty: the other end went away
 						throw new IOException("The device is gone");
@@ -168,7 +206,10 @@ namespace CommStudio.Connections
 			}
 			finally
 			{
-				stream.Dispose();
+				lock (stream)
+				{
+					stream.Dispose();
+				}
 			}
 		}
 	}
