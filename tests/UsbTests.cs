@@ -41,11 +41,14 @@ namespace Communication.Tests
             Assert.True(WaitingThread(usb, "m_wait_error_thread").Join(2000));
             Assert.False(usb.ToPort("READ 4", 0));
 
-            // a quick disconnect: the waiting threads find no instrument and end
-            Assert.True(usb.Connect());
-            Assert.True(usb.Disconnect());
-            Assert.True(WaitingThread(usb, "m_wait_response_thread").Join(2000));
-            Assert.True(WaitingThread(usb, "m_wait_error_thread").Join(2000));
+            // quick disconnects: the waiting threads find no instrument and end
+            for (int i = 0; i < 20; i++)
+            {
+                Assert.True(usb.Connect());
+                Assert.True(usb.Disconnect());
+                Assert.True(WaitingThread(usb, "m_wait_response_thread").Join(2000));
+                Assert.True(WaitingThread(usb, "m_wait_error_thread").Join(2000));
+            }
         }
     }
 }

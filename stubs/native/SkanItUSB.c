@@ -3,7 +3,6 @@
  * SkanItUSBRead one NUL-terminated line a call (an empty buffer when none is left). The event
  * attached for SKANITUSB_RECEIVE is signalled through the kernel32 stand-in when a reply is ready. */
 #include <pthread.h>
-#include <stdlib.h>
 #include <string.h>
 
 #define SKANITUSB_RECEIVE 1
@@ -19,18 +18,27 @@ typedef struct {
     void *receive_event;
 } instrument_t;
 
+/* The one instrument: opening and closing empty it, and it is never freed, so a call that comes
+ * late, with a handle already closed, finds a closed instrument. */
+static instrument_t instrument = { PTHREAD_MUTEX_INITIALIZER };
+
+static void empty(void)
+{
+    pthread_mutex_lock(&instrument.lock);
+    instrument.first = instrument.count = 0;
+    instrument.receive_event = NULL;
+    pthread_mutex_unlock(&instrument.lock);
+}
+
 void *SkanItUSBOpen(short vendor_id, short product_id, const char *serial_number)
 {
-    instrument_t *usb = calloc(1, sizeof(instrument_t));
-    pthread_mutex_init(&usb->lock, NULL);
-    return usb;
+    empty();
+    return &instrument;
 }
 
 void SkanItUSBClose(void *handle)
 {
-    instrument_t *usb = handle;
-    pthread_mutex_destroy(&usb->lock);
-    free(usb);
+    empty();
 }
 
 unsigned int SkanItUSBWrite(void *handle, const char *command)
