@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
@@ -33,6 +34,7 @@ namespace Communication.Tests
                 connection.Send("hello ");
                 Helpers.WaitFor(() => lastSent == 6 && !connection.IsBusy());
                 connection.Send(Encoding.ASCII.GetBytes("world"));
+                Assert.Throws<ApplicationException>(() => connection.Send(Encoding.ASCII.GetBytes("!")));
                 Helpers.WaitFor(() => lastSent == 5 && !connection.IsBusy());
                 Assert.Equal("hello world", ReadText(stream, 11));
 
@@ -59,15 +61,17 @@ namespace Communication.Tests
             Assert.Throws<Exception>(() => connection.Open());
             Assert.Equal("Port already open", reported.Message);
 
-            // two DataReceive handlers: handing data on fails, and the port's error reaches the host
+            // two DataReceive handlers: each gets the data
             reported = null;
-            connection.DataReceive += (s, e) => { };
-            connection.DataReceive += (s, e) => { };
+            int first = 0, second = 0;
+            connection.DataReceive += (s, e) => first += e.Data.Length;
+            connection.DataReceive += (s, e) => second += e.Data.Length;
             using (TcpClient peer = listener.AcceptTcpClient())
             {
                 peer.GetStream().Write(new byte[] { 1 }, 0, 1);
-                Helpers.WaitFor(() => reported != null);
+                Helpers.WaitFor(() => first == 1 && second == 1);
             }
+            Assert.Null(reported);
             connection.Close();
             listener.Stop();
         }
@@ -98,6 +102,16 @@ namespace Communication.Tests
                     device.Write(Encoding.ASCII.GetBytes("pong"), 0, 4);
                     device.Flush();
                     Helpers.WaitFor(() => { lock (received) return received.ToString() == "pong"; });
+
+                    // a send while another is under way is refused, and nothing of it reaches the device
+                    var errors = new List<Exception>();
+                    connection.Error += (s, e) => { lock (errors) errors.Add(e.Exception); };
+                    string block = new string('a', 1 << 20);  // more than the ptys hold: the send waits for the device to read
+                    connection.Send(block);
+                    connection.Send("x");
+                    Assert.Equal(block, ReadText(device, block.Length));
+                    Helpers.WaitFor(() => !connection.IsBusy());
+                    Assert.IsType<PortBusyException>(Assert.Single(errors));
                 }
 
                 var settings = (SerialInfo)connection.GetSettings();
@@ -109,6 +123,9 @@ namespace Communication.Tests
                 connection.Close();
                 Assert.True(closed);
                 Assert.False(connection.IsOpen());
+
+                connection.ChangeSettings(new SerialInfo("COM3", 9600, DataBits.Eight, StopBits.One, Parity.None, FlowControl.Software));
+                Assert.Equal(FlowControl.Software, ((SerialInfo)connection.GetSettings()).FlowControl);
 
                 // the device end goes away: the host hears of it
                 connection.Open();

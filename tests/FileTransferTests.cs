@@ -29,6 +29,8 @@ namespace Communication.Tests
                 Helpers.WaitFor(() => File.Exists(dir + "/COM3"));
                 Environment.SetEnvironmentVariable("COM3", dir + "/COM3");
                 var port = new SerialInfo("COM3", 115200, DataBits.Eight, StopBits.One, Parity.None, FlowControl.None);
+                Assert.Equal(FlowControl.Software, ((SaxZModemFileTransfer)FileTransferManager.CreateFileTransfer(
+                    new SerialInfo("COM3", 115200, DataBits.Eight, StopBits.One, Parity.None, FlowControl.Software))).FlowControl);
                 IFileTransfer transfer = FileTransferManager.CreateFileTransfer(port);
                 bool started = false, completed = false;
                 long progress = 0;

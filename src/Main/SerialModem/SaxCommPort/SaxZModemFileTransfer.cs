@@ -173,7 +173,6 @@ namespace Quabedor.Communication.FileTransfers
 				}
 				if((value & Quabedor.Communication.FlowControl.Software) == Quabedor.Communication.FlowControl.Software)
 				{
-					_serialOptions.FlowControlCtsRts = true;
 					_serialOptions.FlowControlXonXoff = true;
 				}
 			}

@@ -205,7 +205,6 @@ namespace Quabedor.Communication.Connection2
 				}
 				if ((value & Quabedor.Communication.FlowControl.Software) == Quabedor.Communication.FlowControl.Software)
 				{
-					this._serialOptions.FlowControlCtsRts = true;
 					this._serialOptions.FlowControlXonXoff = true;
 				}
 
@@ -399,8 +398,12 @@ namespace Quabedor.Communication.Connection2
 					this._serial.Read(data, 0, data.Length);
                     this.DataReceive(this, new DataReceiveEventArgs(data));
                 }
-                catch 
+                catch (Exception ex)
                 {
+                    if (this.Error != null)
+                    {
+                        this.Error(this, new ErrorEventArgs(ex));
+                    }
                 }
             }
 		}

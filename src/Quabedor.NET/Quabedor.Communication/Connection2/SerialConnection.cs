@@ -98,7 +98,10 @@ namespace Quabedor.Communication.Connection2
         [System.Diagnostics.DebuggerStepThrough]
         public void Abort()
         {
-            this._abort = true;
+            if (this._busy)
+            {
+                this._abort = true;
+            }
         }
 
         [System.Diagnostics.DebuggerStepThrough]
@@ -112,6 +115,7 @@ namespace Quabedor.Communication.Connection2
                     {
                         this.Error(this, new ErrorEventArgs(new PortBusyException()));
                     }
+                    return;
                 }
                 this._busy = true;
 

@@ -135,6 +135,8 @@ namespace Quabedor.Communication.FileTransfers
                 throw new FileTransferException("No tasks is defined", 6);
             }
 
+            this._abort = false;
+
             try
             {
                 this._ftp.RemoteHost = this._remoteAddress;
@@ -146,7 +148,7 @@ namespace Quabedor.Communication.FileTransfers
 
                 this._ftp.Logon();
 
-                while (!this._ftp.Connected)
+                while (!this._ftp.Connected && !this._abort)
                 {
                     System.Threading.Thread.Sleep(100);
                 }

@@ -222,8 +222,12 @@ namespace Quabedor.Communication.Connection2 {
 		public void Send(byte[] dataToSend) {
 
 			//lets's make sure we are not busy doing something else!
-			if (_isBusy)
-				throw new NetworkPortException("Port is busy", 0);
+			//and indicate port is busy doing something else...
+			lock(this) {
+				if (_isBusy)
+					throw new NetworkPortException("Port is busy", 0);
+				_isBusy = true;
+			}
 
 			long startTime	= 0l;
 			long endTime	= 0l;
@@ -231,9 +235,6 @@ namespace Quabedor.Communication.Connection2 {
 			
 			try {
 
-				//indicate port is busy doing something else...
-				_isBusy = true;
-			
 				//send bytes
 				_networkPort.Send(dataToSend);
 				while (_networkPort.BytesSent < dataToSend.Length && !_abort)

@@ -122,7 +122,8 @@ namespace Quabedor.Communication.Connection2 {
 		[DebuggerStepThrough]
 		public void Abort() {
 
-			_abort = true;
+			if (_busy)
+				_abort = true;
 		}//Abort
 
 		//
@@ -151,8 +152,11 @@ namespace Quabedor.Communication.Connection2 {
 			SendDelegate worker = new SendDelegate(this.SendA); 
 
 			//Check if busy
-			if (_busy)
-				throw new ApplicationException("Port is busy");
+			lock(this) {
+				if (_busy)
+					throw new ApplicationException("Port is busy");
+				_busy = true;
+			}
 
 			//Perform async call
 			IAsyncResult result	= worker.BeginInvoke(dataToSend,
@@ -312,7 +316,8 @@ namespace Quabedor.Communication.Connection2 {
 		private void _port_DataReceive(object sender, DataReceiveEventArgs e) {
 
 			if (DataReceive != null)
-				DataReceive.BeginInvoke(this, e, new AsyncCallback(this.portReceiveCallback),null);
+				foreach (DataReceiveHandler handler in DataReceive.GetInvocationList())
+					handler.BeginInvoke(this, e, new AsyncCallback(this.portReceiveCallback), handler);
 
 		}//receiveHandler
 
@@ -341,6 +346,12 @@ namespace Quabedor.Communication.Connection2 {
 		//Synchornizing receive process
 		private void portReceiveCallback(IAsyncResult ar) {
 
+			try {
+				((DataReceiveHandler)ar.AsyncState).EndInvoke(ar);
+			} catch (Exception ex) {
+				if (Error != null)
+					Error(this, new ErrorEventArgs(ex));
+			}
 		}//receiveAsync
 		#endregion
 
