@@ -36,10 +36,21 @@ namespace Communication.Tests
             Assert.Equal("ACK READ 3\r\n", usb.FromPort());
             Assert.Equal("", usb.FromPort());
 
+            // a disconnect while a reply is being handed on returns once the waiting threads have ended
+            var handling = new ManualResetEvent(false);
+            usb.m_eventFromPort += message => { handling.Set(); Thread.Sleep(300); };
+            Assert.True(usb.ToPort("READ 4", 0));
+            Assert.True(handling.WaitOne(2000));
             Assert.True(usb.Disconnect());
-            Assert.True(WaitingThread(usb, "m_wait_response_thread").Join(2000));
-            Assert.True(WaitingThread(usb, "m_wait_error_thread").Join(2000));
-            Assert.False(usb.ToPort("READ 4", 0));
+            Assert.False(WaitingThread(usb, "m_wait_response_thread").IsAlive);
+            Assert.False(WaitingThread(usb, "m_wait_error_thread").IsAlive);
+            Assert.False(usb.ToPort("READ 5", 0));
+
+            // disposing of a connected instance ends its waiting threads
+            Assert.True(usb.Connect());
+            usb.Dispose();
+            Assert.False(WaitingThread(usb, "m_wait_response_thread").IsAlive);
+            Assert.False(WaitingThread(usb, "m_wait_error_thread").IsAlive);
 
             // quick disconnects: the waiting threads find no instrument and end
             for (int i = 0; i < 20; i++)

@@ -111,15 +111,12 @@ namespace SelneRen.USP.Communication
 
         public void Dispose()
         {
-            if (m_usb != (IntPtr)0)
-            {
-                SkanItUSBClose(m_usb);
-                m_usb = (IntPtr)0;
-            }
+            Disconnect();
         }
 
         public bool Connect()
         {
+            Disconnect();
             m_usb = SkanItUSBOpen(m_vendor_id, m_product_id, m_serial_number);
             if (m_usb != (IntPtr)0)
             {
@@ -189,6 +186,10 @@ namespace SelneRen.USP.Communication
             bool ret = true;
             m_wait_receive = false;
             m_wait_error = false;
+            if (m_wait_response_thread != null && m_wait_response_thread != Thread.CurrentThread)
+                m_wait_response_thread.Join();
+            if (m_wait_error_thread != null && m_wait_error_thread != Thread.CurrentThread)
+                m_wait_error_thread.Join();
             if (m_usb != (IntPtr)0)
             {
                 SkanItUSBClose(m_usb);
