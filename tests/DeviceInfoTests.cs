@@ -42,6 +42,10 @@ namespace Communication.Tests
             try
             {
                 Assert.Equal("联想 ThinkPad 20A", MachineInfo.GetMachineInfo(psn));
+
+                // no letter after a digit: the whole answer
+                File.WriteAllText(data, "<Messages><Machine SN='" + psn + "' Info='联想 ThinkPad' /></Messages>");
+                Assert.Equal("联想 ThinkPad", MachineInfo.GetMachineInfo(psn));
             }
             finally
             {

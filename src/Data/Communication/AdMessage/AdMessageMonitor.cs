@@ -41,10 +41,10 @@ namespace Evvitor.PCCarer.Client.Framework.Communication
                     {
                         if (!message.HasRead)
                         {
+                            hasNewMessage = true;
                             if (MessageGot != null)
                             {
                                 MessageGot(this, EventArgs.Empty);
-                                hasNewMessage = true;
                             }
                             break;
                         }

@@ -79,7 +79,7 @@ namespace Evvitor.PCCarer.Client.Framework.Communication
         {
             bool reslut = true;
             int i = 0;
-            while (reslut)
+            while (reslut && i < input.Length - 1)
             {
                 string na = input.Substring(i, 2);
                 if (System.Text.RegularExpressions.Regex.IsMatch(na, "^[0-9]+[a-zA-Z]"))
@@ -90,7 +90,7 @@ namespace Evvitor.PCCarer.Client.Framework.Communication
                 i++;
             }
 
-            return input.Remove(i + 1);
+            return input.Substring(0, System.Math.Min(i + 1, input.Length));
         }
     }
 }
