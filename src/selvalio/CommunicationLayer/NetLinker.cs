@@ -267,9 +267,11 @@ namespace Zalrilia.Apis.Communication {
             try {
                 if ( !epmTrader.Login((int)Function.LogOn, rs)) {
                     FileLog.Write(EntryType.Error, "发送登陆包异常");
+                    return;
                 }
             } catch (Exception ex) {
                 FileLog.Write(ex);
+                return;
             }
             FileLog.Write("发送登陆包");
         }
@@ -452,9 +454,9 @@ namespace Zalrilia.Apis.Communication {
                 } else if (info.Level == ServerLevel.Main) {
                     mainServerInfo = info;
                     break;
+                } else if (mainServerInfo == null) {
+                    mainServerInfo = info;
                 }
-                mainServerInfo = info;
-                break;
             }
             return mainServerInfo;
         }
