@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Quabedor.Communication;
 using Quabedor.Communication.Connection2;
@@ -33,8 +34,12 @@ namespace Communication.Tests
                 var stream = peer.GetStream();
                 connection.Send("hello ");
                 Helpers.WaitFor(() => lastSent == 6 && !connection.IsBusy());
+                // a send while another is under way (here held by a DataSent handler) is refused
+                var sending = new ManualResetEvent(false);
+                connection.DataSent += (s, e) => sending.WaitOne();
                 connection.Send(Encoding.ASCII.GetBytes("world"));
                 Assert.Throws<ApplicationException>(() => connection.Send(Encoding.ASCII.GetBytes("!")));
+                sending.Set();
                 Helpers.WaitFor(() => lastSent == 5 && !connection.IsBusy());
                 Assert.Equal("hello world", ReadText(stream, 11));
 
