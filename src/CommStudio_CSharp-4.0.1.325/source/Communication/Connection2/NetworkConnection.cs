@@ -196,9 +196,6 @@ namespace Quabedor.Communication.Connection2 {
 
 			try {
 
-				//set flag
-				_busy = true;
-
 				do {
 
 					//what to do when aborting?
