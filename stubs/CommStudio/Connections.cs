@@ -49,6 +49,7 @@ namespace CommStudio.Connections
 
 		private FileStream _stream;
 		private MemoryStream _received = new MemoryStream();
+		private readonly object _writing = new object();
 		private volatile bool _isOpen;
 
 		[StructLayout(LayoutKind.Sequential)]
@@ -129,7 +130,7 @@ namespace CommStudio.Connections
 			FileStream stream = this._stream;
 			if (stream == null)
 				throw new InvalidOperationException("Connection is not open");
-			lock (stream)	// one read or write at a time, on a handle that is still open
+			lock (this._writing)	// one write at a time, on a handle that is still open
 			{
 				if (!this._isOpen || this._stream != stream)
 					throw new InvalidOperationException("Connection is not open");
@@ -206,6 +207,7 @@ namespace CommStudio.Connections
 			}
 			finally
 			{
+				lock (this._writing)
 				lock (stream)
 				{
 					stream.Dispose();

@@ -298,8 +298,8 @@ namespace Quabedor.Communication.Connection2
             }
             finally
             {
-                this._busy = false;
                 this._timer.Enabled = false;
+                this._busy = false;
             }
         }
 
