@@ -31,35 +31,36 @@ namespace Evvitor.PCCarer.Client.Framework.Communication
 
             // 获取Http返回的响应
 
-            HttpWebResponse wResp = (HttpWebResponse)wReq.GetResponse();
+            using (HttpWebResponse wResp = (HttpWebResponse)wReq.GetResponse())
+            {
+                // 获取Response ( HttpWebResponse.GetResponseStream ()方法
 
-            // 获取Response ( HttpWebResponse.GetResponseStream ()方法
+                // 获取从Internet资源返回的数据流 )
 
-            // 获取从Internet资源返回的数据流 )
+                Stream respStream = wResp.GetResponseStream();
 
-            Stream respStream = wResp.GetResponseStream();
+                StreamReader reader = new StreamReader(respStream,
+                                                   Encoding.GetEncoding("GB2312"));
 
-            StreamReader reader = new StreamReader(respStream,
-                                               Encoding.GetEncoding("GB2312"));
+                // 读回流
 
-            // 读回流
+                string strBuffer = reader.ReadToEnd();
 
-            string strBuffer = reader.ReadToEnd();
+                // 关闭Stream
 
-            // 关闭Stream
+                reader.Close();
 
-            reader.Close();
+                // 关闭Response
 
-            // 关闭Response
+                respStream.Close();
 
-            respStream.Close();
+                // 关闭HttpWebResponse
 
-            // 关闭HttpWebResponse
-
-            wResp.Close();
+                wResp.Close();
 
 
-            return MachineInfoParse.GetIntance().Parse(strBuffer);
+                return MachineInfoParse.GetIntance().Parse(strBuffer);
+            }
         }
     }
 
