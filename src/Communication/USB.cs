@@ -145,8 +145,16 @@ namespace SelneRen.USP.Communication
                     {
                         if (m_eventFromPort != null)
                         {
-                            string sMessage = FromPort();
-                            m_eventFromPort(sMessage);
+                            try
+                            {
+                                string sMessage = FromPort();
+                                m_eventFromPort(sMessage);
+                            }
+                            catch (Exception e)
+                            {
+                                if (m_eventError != null)
+                                    m_eventError(e.Message);
+                            }
                         }
                     }
                 }
@@ -169,8 +177,14 @@ namespace SelneRen.USP.Communication
                 {
                     if (WaitForSingleObject(usb_event, 10) == WAIT_OBJECT_0)
                     {
-                        if (m_eventError != null)
-                            m_eventError("USB Error");
+                        try
+                        {
+                            if (m_eventError != null)
+                                m_eventError("USB Error");
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
                 }
                 CloseHandle(usb_event);
