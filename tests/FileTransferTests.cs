@@ -96,6 +96,9 @@ namespace Communication.Tests
                 Assert.Equal(up, File.ReadAllBytes(server + "/up.bin"));
                 Assert.Equal(down, File.ReadAllBytes(dir + "/got.bin"));
                 Assert.Equal(100000, progress);
+                // a file past 2 GB to upload (sparse): its whole size
+                using (var big = File.Create(dir + "/big.bin")) big.SetLength(3L << 30);
+                Assert.Equal(3L << 30, new FTPTransferTask(dir + "/big.bin", "big.bin", FileTransferDirections.Up).TotalBytes);
 
                 transfer.Password = "wrong";
                 transfer.Tasks.Add(new FTPTransferTask(dir + "/up.bin", "again.bin", FileTransferDirections.Up));

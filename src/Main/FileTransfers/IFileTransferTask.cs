@@ -7,7 +7,7 @@ namespace Quabedor.Communication.FileTransfers
 	{
 		FileTransferType FileTransferType{get;}
 		bool Completed{get;}
-		int TotalBytes{get;}
+		long TotalBytes{get;}
 		
 	}
 }

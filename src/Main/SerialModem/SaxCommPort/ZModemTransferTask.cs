@@ -12,7 +12,7 @@ namespace Quabedor.Communication.FileTransfers
 		private string _localPath;
 		private FileTransferDirections _direction;
 		private string _remoteCommand;
-		private int _totalBytes = -1;		// default is indeterminate size
+		private long _totalBytes = -1;		// default is indeterminate size
 		
 		#endregion
 
@@ -24,7 +24,7 @@ namespace Quabedor.Communication.FileTransfers
 
 			// get file size
 			if(direction == FileTransferDirections.Up)
-				_totalBytes = (int)new FileInfo(localPath).Length;
+				_totalBytes = new FileInfo(localPath).Length;
 
 
 			_localPath = localPath;
@@ -71,7 +71,7 @@ namespace Quabedor.Communication.FileTransfers
 			}
 		}
 
-		public int TotalBytes
+		public long TotalBytes
 		{
 			get{return _totalBytes;}
 		}

@@ -13,7 +13,7 @@ namespace Quabedor.Communication.FileTransfers
 
 		private bool _completed = false;
 
-        private int _totalBytes = -1;
+        private long _totalBytes = -1;
         #endregion
         #endregion
 
@@ -28,7 +28,7 @@ namespace Quabedor.Communication.FileTransfers
 
             if (direction == FileTransferDirections.Up)
             {
-                this._totalBytes = (int)new System.IO.FileInfo(localPath).Length;
+                this._totalBytes = new System.IO.FileInfo(localPath).Length;
             }
 
 			this._localPath = localPath;
@@ -103,7 +103,7 @@ namespace Quabedor.Communication.FileTransfers
 			}
 		}
 
-		public int TotalBytes
+		public long TotalBytes
 		{
 			get
 			{
