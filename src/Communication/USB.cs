@@ -152,8 +152,14 @@ namespace SelneRen.USP.Communication
                             }
                             catch (Exception e)
                             {
-                                if (m_eventError != null)
-                                    m_eventError(e.Message);
+                                try
+                                {
+                                    if (m_eventError != null)
+                                        m_eventError(e.Message);
+                                }
+                                catch (Exception)
+                                {
+                                }
                             }
                         }
                     }
