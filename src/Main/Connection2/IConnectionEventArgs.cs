@@ -1,3 +1,0 @@
-namespace Quabedor.Communication.Connection2
-{
-}
