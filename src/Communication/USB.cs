@@ -7,11 +7,11 @@ namespace SelneRen.USP.Communication
 {
     public class USB: ICommunication, IDisposable, IPortEvents
     {
-        public const Int16 THERMO_VID = (Int16)0x0AA6;	// USB VendorID = 2742
-        public const Int16 VARIOSKAN_PID = (Int16)0x0BB9;	// USB ProductID = 3001
-        public const Int16 MULTIDROPCOMBI_PID = (Int16)0x034C;//836
-        public const Int16 COMBINL_PID = (Int16)0x034E;//838
-        public const Int16 MULTISKANFC_PID = (Int16)0x0165;
+        public const Int16 THERMO_VID = 0x0AA6;	// USB VendorID = 2742
+        public const Int16 VARIOSKAN_PID = 0x0BB9;	// USB ProductID = 3001
+        public const Int16 MULTIDROPCOMBI_PID = 0x034C;//836
+        public const Int16 COMBINL_PID = 0x034E;//838
+        public const Int16 MULTISKANFC_PID = 0x0165;
 
         #region DLL functions
         [DllImport("SkanItUSB.dll")]
@@ -50,9 +50,9 @@ namespace SelneRen.USP.Communication
         // local communication interface variables
         private Int16 m_vendor_id = THERMO_VID;
         private Int16 m_product_id = VARIOSKAN_PID;
-        private Byte[] m_usb_read_buffer = new byte[1026];
+        private Byte[] m_usb_read_buffer = new byte[READ_BUFFER_SIZE];
 
-        private IntPtr m_usb = (IntPtr)0;
+        private IntPtr m_usb = IntPtr.Zero;
         const int READ_BUFFER_SIZE = 1024 + 2;
         const Int16 SKANITUSB_RECEIVE = 1;
         const Int16 SKANITUSB_TRANSMIT = 2;
@@ -75,7 +75,7 @@ namespace SelneRen.USP.Communication
 
         public bool ToPort(string sMessage, long iPriority)
         {
-            if (m_usb == (IntPtr)0)
+            if (m_usb == IntPtr.Zero)
                 return false;
             if (SkanItUSBWrite(m_usb, sMessage) == 1)
                 return true;
@@ -85,9 +85,9 @@ namespace SelneRen.USP.Communication
 
         public string FromPort()
         {
-            if (m_usb == (IntPtr)0)
+            if (m_usb == IntPtr.Zero)
                 return "";
-            m_usb_read_buffer[0] = (Byte)0;
+            m_usb_read_buffer[0] = 0;
             StringBuilder Content = new StringBuilder(READ_BUFFER_SIZE + 10);
             Content.Append("");
             int i = 0;
@@ -98,8 +98,8 @@ namespace SelneRen.USP.Communication
                     i++;
                     int data_length = 0;
                     for (; m_usb_read_buffer[data_length] != 0 && data_length < 1025; data_length++);
-                    Content.Append(System.Text.Encoding.ASCII.GetString((Byte[])m_usb_read_buffer, 0, (int)data_length) + "\r\n");
-                    m_usb_read_buffer[0] = (Byte)0;
+                    Content.Append(System.Text.Encoding.ASCII.GetString(m_usb_read_buffer, 0, data_length) + "\r\n");
+                    m_usb_read_buffer[0] = 0;
                     if (i == 50)
                         return Content.ToString();
                 }
@@ -118,7 +118,7 @@ namespace SelneRen.USP.Communication
         {
             Disconnect();
             m_usb = SkanItUSBOpen(m_vendor_id, m_product_id, m_serial_number);
-            if (m_usb != (IntPtr)0)
+            if (m_usb != IntPtr.Zero)
             {
                 m_wait_response_thread = new Thread(new ThreadStart(WaitResponse));
                 m_wait_receive = true;
@@ -210,10 +210,10 @@ namespace SelneRen.USP.Communication
                 m_wait_response_thread.Join();
             if (m_wait_error_thread != null && m_wait_error_thread != Thread.CurrentThread)
                 m_wait_error_thread.Join();
-            if (m_usb != (IntPtr)0)
+            if (m_usb != IntPtr.Zero)
             {
                 SkanItUSBClose(m_usb);
-                m_usb = (IntPtr)0;
+                m_usb = IntPtr.Zero;
             }
             return ret;
         }
