@@ -11,7 +11,7 @@ using Function = Zalrilia.Apis.Communication.AppFunctionCode;
 
 namespace Zalrilia.Apis.Communication {
     public partial class NetLinker : Component {
-        private const int Application = 0;
+        private const int Application = (int)ServerType.Application;
 
         /// <summary>
         /// (3分)链路协议的诊断定时时间
@@ -21,7 +21,7 @@ namespace Zalrilia.Apis.Communication {
         /// <summary>
         /// 接收包
         /// </summary>
-        private Timer recievePackgeTimer;
+        private Timer receivePackageTimer;
 
         private static object response = new object();
         private static object netEvents = new object();
@@ -31,8 +31,8 @@ namespace Zalrilia.Apis.Communication {
         private static bool applicotionLogOn = false;
         private RecordSet m_Credential;
         private Timer TimeOut;
-        private string useName = "";
-        private string usePassWord = "";
+        private string userName = "";
+        private string userPassword = "";
         private string version = "";
         private string newpassword = "";
         private EPMTradeAPIClass epmTrader;
@@ -165,7 +165,7 @@ namespace Zalrilia.Apis.Communication {
             if (Id == Application) { //客户端.
                 try {
                     Retry = false;
-                    epmTrader.Logout(2, m_Credential);//2客户端发送登出包断开服务器的时候要发2.
+                    epmTrader.Logout((int)Function.LoginOff, m_Credential);//2客户端发送登出包断开服务器的时候要发2.
                     FileLog.Write(Id + " 链路 用户退出登录.");
                 } catch (Exception ex) {
                     FileLog.Write(ex);
@@ -198,9 +198,9 @@ namespace Zalrilia.Apis.Communication {
             foreach (ServerInfo server in ServerList) {
                 m_Id = (int) server.ServerType;
                 if (server.Level == ServerLevel.Main) {
-                    epmTrader.AddHost(server.Address.ToString(), server.Port);
+                    epmTrader.AddHost(server.Address, server.Port);
                 } else {
-                    epmTrader.AddBakHost(server.Address.ToString(), server.Port);
+                    epmTrader.AddBakHost(server.Address, server.Port);
                 }
             }
         }
@@ -219,7 +219,7 @@ namespace Zalrilia.Apis.Communication {
                     Login(m_Credential);
                 } else {
                     FileLog.Write(string.Empty + Id + " 发送验证");
-                    StartPackgeTimer();
+                    StartPackageTimer();
                     RequestCheck(CheckCode);
                 }
             }
@@ -239,8 +239,8 @@ namespace Zalrilia.Apis.Communication {
             RecordSet rs2 = SetLoginParam(userName, password, version, true);
             m_Credential = rs2;
             Login(rs);
-            useName = userName;
-            usePassWord = password;
+            this.userName = userName;
+            userPassword = password;
             this.version = version;
             StartConnectTimer();
         }
@@ -252,7 +252,7 @@ namespace Zalrilia.Apis.Communication {
                 relogin2 = 1;
             }
             var items = RequestItemsType.RequestLogOnItems;
-            RecordSet rs = NetLinkerFunction.BuildRecordSet(items, new string[] { functioncode.ToString(), userName, password, version, ConnectedEndPoint.Address.ToString(), ConnectedEndPoint.Port.ToString(), relogin2.ToString() });
+            RecordSet rs = NetLinkerFunction.BuildRecordSet(items, new string[] { functioncode.ToString(), userName, password, version, ConnectedEndPoint.Address, ConnectedEndPoint.Port.ToString(), relogin2.ToString() });
             return rs;
         }
 
@@ -282,10 +282,10 @@ namespace Zalrilia.Apis.Communication {
         /// <returns></returns>
         public bool IsPassWord(string old) {
             bool flag = false;
-            if (usePassWord == "") {
+            if (userPassword == "") {
                 flag = false;
             }
-            if (old == usePassWord) {
+            if (old == userPassword) {
                 flag = true;
             }
             return flag;
@@ -303,8 +303,8 @@ namespace Zalrilia.Apis.Communication {
         /// 实际上是修改登录的时候的密码，为的是，修改完密码的时候，使用新密码登录
         /// </summary>
         public void SetNewPassWord() {
-            usePassWord = newpassword;
-            RecordSet rs = SetLoginParam(useName, usePassWord, version, true);
+            userPassword = newpassword;
+            RecordSet rs = SetLoginParam(userName, userPassword, version, true);
             m_Credential = rs;
         }
 
@@ -316,7 +316,7 @@ namespace Zalrilia.Apis.Communication {
                 return;
             }
             try {
-                epmTrader.ProxyLogin(999, checks);
+                epmTrader.ProxyLogin((int)LinkerCheckFunctionCode.ValidateServer, checks);
             } catch ( COMException ex ) {
                 FileLog.Write(ex);
             }
@@ -356,7 +356,7 @@ namespace Zalrilia.Apis.Communication {
             if (!Enabled) {
                 return false;
             }
-            StartPackgeTimer();
+            StartPackageTimer();
             try {
                 return epmTrader.Request(mf, rs);
             } catch (COMException exception) {
@@ -372,7 +372,7 @@ namespace Zalrilia.Apis.Communication {
             if (row == null || row.Count == 0) {
                 return;
             }
-            StartPackgeTimer();
+            StartPackageTimer();
             try {
                 epmTrader.RequestHisQuote(row);
             } catch (COMException exception) {
@@ -387,7 +387,7 @@ namespace Zalrilia.Apis.Communication {
             if (rows == null) {
                 return;
             }
-            StartPackgeTimer();
+            StartPackageTimer();
             try {
                 epmTrader.RequestQuote((short) mf, rows);
             } catch (COMException exception) {
@@ -399,7 +399,7 @@ namespace Zalrilia.Apis.Communication {
             if (!Enabled) {
                 return;
             }
-            StartPackgeTimer();
+            StartPackageTimer();
         }
 
         private void ConnectTimer_Elapsed(object sender, ElapsedEventArgs e) {
@@ -437,7 +437,7 @@ namespace Zalrilia.Apis.Communication {
                 if (Id == Application && m_Credential != null) {
                     SendNetLinkerEnablePacket();
                 }
-                currentServerInfo = GetServerInfoByAdress(epmTrader.RemoteIP, epmTrader.RemotePort);
+                currentServerInfo = GetServerInfoByAddress(epmTrader.RemoteIP, epmTrader.RemotePort);
                 m_ConnectedEndPoint = currentServerInfo;
             }
 
@@ -461,7 +461,7 @@ namespace Zalrilia.Apis.Communication {
             return mainServerInfo;
         }
 
-        private ServerInfo GetServerInfoByAdress(string address, short port) {
+        private ServerInfo GetServerInfoByAddress(string address, short port) {
             ServerInfo si = null;
             foreach (ServerInfo info in ServerList) {
                 if (info.Address == address && info.Port == port) {
@@ -475,23 +475,23 @@ namespace Zalrilia.Apis.Communication {
         /// <summary>
         /// 推送超时定时器
         /// </summary>
-        private void StartPackgeTimer()
+        private void StartPackageTimer()
         {
             if (Id == Application || Id == (int)ServerType.Password) {
                 return;
             }
-            if (recievePackgeTimer == null) {
-                recievePackgeTimer = new Timer();
-                recievePackgeTimer.Interval = connectTimerInterval;
-                recievePackgeTimer.Elapsed += new ElapsedEventHandler(recievePackgeTimer_Elapsed);
+            if (receivePackageTimer == null) {
+                receivePackageTimer = new Timer();
+                receivePackageTimer.Interval = connectTimerInterval;
+                receivePackageTimer.Elapsed += new ElapsedEventHandler(receivePackageTimer_Elapsed);
             }
-            if (!recievePackgeTimer.Enabled) {
-                StopPackgeTimer();
-                recievePackgeTimer.Start();
+            if (!receivePackageTimer.Enabled) {
+                StopPackageTimer();
+                receivePackageTimer.Start();
             }
         }
 
-        void recievePackgeTimer_Elapsed(object sender, ElapsedEventArgs e) {
+        void receivePackageTimer_Elapsed(object sender, ElapsedEventArgs e) {
             try {
                 SendNetLinkerEnablePacket();
             } catch (Exception ex) {
@@ -502,13 +502,13 @@ namespace Zalrilia.Apis.Communication {
         /// <summary>
         /// 停止接收定时器
         /// </summary>
-        private void StopPackgeTimer() {
-            if (recievePackgeTimer == null) {
+        private void StopPackageTimer() {
+            if (receivePackageTimer == null) {
                 return;
             }
-            if (recievePackgeTimer.Enabled) {
-                recievePackgeTimer.Enabled = false;
-                recievePackgeTimer.Stop();
+            if (receivePackageTimer.Enabled) {
+                receivePackageTimer.Enabled = false;
+                receivePackageTimer.Stop();
             }
             if (TimeOut != null && TimeOut.Enabled) {
                 TimeOut.Stop();
@@ -557,14 +557,14 @@ namespace Zalrilia.Apis.Communication {
                         break;
                     }
                 case NetLinkerStatus.ValidateSuccess: {
-                        StopPackgeTimer();
+                        StopPackageTimer();
                         FileLog.Write(Id + " 链路 验证成功.");
                         m_Enabled = true;
                         ResponseNetEvents(NetEventType.Enabled);
                         break;
                     }
                 case NetLinkerStatus.ValidateFailed: {
-                        StopPackgeTimer();
+                        StopPackageTimer();
                         FileLog.Write(Id + " 链路 验证不成功.");
                         ResponseNetEvents(NetEventType.Disabled);
                         TimeoutReConnection();
@@ -591,14 +591,14 @@ namespace Zalrilia.Apis.Communication {
         }
 
         private void EpmTrader_HistoryQuote2(object aryData, int lSize) {
-            StopPackgeTimer();
+            StopPackageTimer();
             if (Events[historyQuoteResponse] != null) {
                 ((EventHandler<HistoryQuoteEventArgs>)Events[historyQuoteResponse])(this, new HistoryQuoteEventArgs((byte[])aryData, lSize));
             }
         }
 
         private void EpmTrader_Quote2(QuoteTick pRs) {
-            StopPackgeTimer();
+            StopPackageTimer();
             if (Events[quote] != null) {
                 try {
                     ((EventHandler<QuoteTickEventArgs>)Events[quote])(this, new QuoteTickEventArgs(pRs));
@@ -609,7 +609,7 @@ namespace Zalrilia.Apis.Communication {
         }
 
         private void EpmTrader_Response(int lFunCode, RecordSet pRs) {
-            StopPackgeTimer();
+            StopPackageTimer();
             if (Id == Application && lFunCode == (int)Function.LogOn) {
                 m_Enabled = true;
                 FileLog.Write(Id + " 链路 返回登陆包.");
@@ -641,8 +641,8 @@ namespace Zalrilia.Apis.Communication {
             if (TimeOut != null) {
                 TimeOut.Close();
             }
-            if (recievePackgeTimer != null) {
-                recievePackgeTimer.Close();
+            if (receivePackageTimer != null) {
+                receivePackageTimer.Close();
             }
             base.Dispose(disposing);
         }
