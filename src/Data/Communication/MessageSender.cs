@@ -272,7 +272,7 @@ namespace Evvitor.PCCarer.Client.Framework.Communication
 
         public static void PushNewMessage(string title, string content, string processFile, string argument, int remindInMinute)
         {
-            CommunicationMessage com = CommunicationMessage.CreateMessage(title, content, processFile, argument, remindInMinute);
+            CommunicationMessage.CreateMessage(title, content, processFile, argument, remindInMinute);
         }
 
         /// <summary>

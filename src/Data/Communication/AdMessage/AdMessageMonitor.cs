@@ -17,8 +17,7 @@ namespace Evvitor.PCCarer.Client.Framework.Communication
         {
             try
             {
-                IList<AdMessage> nmessages = AdMessage.GetAdMessageList();
-                e.Result = nmessages;
+                e.Result = AdMessage.GetAdMessageList();
                 e.Cancel = false;
             }
             catch

@@ -9,9 +9,9 @@ namespace Evvitor.PCCarer.Client.Framework.Communication
         {
             try
             {
-                IList<CommunicationMessage> nmessages = CommunicationMessage.GetCommMessageList();
-                e.Result = nmessages;
-                e.Cancel = (nmessages.Count == 0);
+                IList<CommunicationMessage> messages = CommunicationMessage.GetCommMessageList();
+                e.Result = messages;
+                e.Cancel = (messages.Count == 0);
             }
             catch
             {

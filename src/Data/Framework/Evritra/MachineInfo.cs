@@ -59,7 +59,7 @@ namespace Evvitor.PCCarer.Client.Framework.Communication
                 wResp.Close();
 
 
-                return MachineInfoParse.GetIntance().Parse(strBuffer);
+                return MachineInfoParse.GetInstance().Parse(strBuffer);
             }
         }
     }
@@ -68,7 +68,7 @@ namespace Evvitor.PCCarer.Client.Framework.Communication
     {
         public abstract string Parse(string input);
 
-        public static MachineInfoParse GetIntance()
+        public static MachineInfoParse GetInstance()
         {
             return new DefaultMachineInfoParse();
         }
@@ -78,14 +78,14 @@ namespace Evvitor.PCCarer.Client.Framework.Communication
     {
         public override string Parse(string input)
         {
-            bool reslut = true;
+            bool result = true;
             int i = 0;
-            while (reslut && i < input.Length - 1)
+            while (result && i < input.Length - 1)
             {
-                string na = input.Substring(i, 2);
-                if (System.Text.RegularExpressions.Regex.IsMatch(na, "^[0-9]+[a-zA-Z]"))
+                string pair = input.Substring(i, 2);
+                if (System.Text.RegularExpressions.Regex.IsMatch(pair, "^[0-9]+[a-zA-Z]"))
                 {//以数字开头
-                    reslut = false;
+                    result = false;
                 }
 
                 i++;
