@@ -223,23 +223,23 @@ namespace Quabedor.Communication.FileTransfers
 					}						
 					
 					//foreach task we execute
-					foreach(ZModemTransferTask zz in _tasks)
+					foreach(ZModemTransferTask task in _tasks)
 					{
 						
 						//if this is an upload task...
 						//**************************** U P L O A D ********************************
-						if(zz.Direction==FileTransferDirections.Up)
+						if(task.Direction==FileTransferDirections.Up)
 						{
 							//**** SEND COMMAND TO MODEM *****
-							_transfer.Connection.Write(zz.RemoteCommand);
+							_transfer.Connection.Write(task.RemoteCommand);
 							//********************************
 							
-							_currentTask = zz;
+							_currentTask = task;
 
-							_transfer.Upload(zz.LocalPath);
+							_transfer.Upload(task.LocalPath);
 							Thread.Sleep(400);
 
-							while(!zz.Completed && !_abort)
+							while(!task.Completed && !_abort)
 							{
 								Thread.Sleep(300);
 							}
@@ -254,17 +254,17 @@ namespace Quabedor.Communication.FileTransfers
 							}
 						}
 						//****************************** D O W N L O A D *******************************
-						else if(zz.Direction==FileTransferDirections.Down)
+						else if(task.Direction==FileTransferDirections.Down)
 						{
 							//**** SEND COMMAND TO MODEM *****
-							_transfer.Connection.Write(zz.RemoteCommand);
+							_transfer.Connection.Write(task.RemoteCommand);
 							//********************************
 
-							_currentTask = zz;
+							_currentTask = task;
 
-							_transfer.Download(zz.LocalPath);
+							_transfer.Download(task.LocalPath);
 
-							while(!zz.Completed && !_abort)
+							while(!task.Completed && !_abort)
 							{
 								Thread.Sleep(100);
 							}

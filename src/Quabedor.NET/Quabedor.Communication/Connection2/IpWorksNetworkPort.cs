@@ -36,12 +36,12 @@ namespace Quabedor.Communication.Connection2 {
 			remove	{ _portCloseHandler	-= value; }
 		}
 
-		private ErrorHandler					_erorrHandler;
+		private ErrorHandler					_errorHandler;
 		public	event ErrorHandler	Error {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add			{ _erorrHandler += value; }
+			add			{ _errorHandler += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove	{ _erorrHandler	-= value; }
+			remove	{ _errorHandler	-= value; }
 		}
 
 		private EventHandler _readyToSend_EventHandler;
@@ -331,8 +331,8 @@ namespace Quabedor.Communication.Connection2 {
 
 		private void _networkPort_OnError(object sender, IpportErrorEventArgs e) {
 
-			if (_erorrHandler != null)
-				_erorrHandler(this, new ErrorEventArgs(new Exception(e.Description)));
+			if (_errorHandler != null)
+				_errorHandler(this, new ErrorEventArgs(new Exception(e.Description)));
 		}//_networkPort_OnError
 
 		private void _networkPort_OnConnectionStatus(object sender,

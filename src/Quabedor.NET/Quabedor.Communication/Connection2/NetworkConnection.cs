@@ -31,7 +31,7 @@ namespace Quabedor.Communication.Connection2 {
 			
 			try {				
 
-				IPAddress address = IPAddress.Parse(remoteAddress);
+				IPAddress.Parse(remoteAddress);
 			} 
 			catch (Exception ex) {
 
@@ -159,7 +159,7 @@ namespace Quabedor.Communication.Connection2 {
 			}
 
 			//Perform async call
-			IAsyncResult result	= worker.BeginInvoke(dataToSend,
+			worker.BeginInvoke(dataToSend,
 				new AsyncCallback(this.SendingNotifyCompleted), null);
 		
 		}//Send
@@ -185,7 +185,7 @@ namespace Quabedor.Communication.Connection2 {
 			//send tools
 			long	sendingOffset			= 0;
 			long	dataLength				= 0;
-			byte	[] temp					= null;
+			byte	[] sendingBlock					= null;
 			long	blockSize				= 0;
 			
 			//memory stream for data
@@ -213,17 +213,17 @@ namespace Quabedor.Communication.Connection2 {
 						//determine how much to send
 						if ((dataLength - sendingOffset) > _port.OutBufferSize) {
 							blockSize = _port.OutBufferSize;
-							temp = new byte[blockSize];
-							data.Read(temp, 0, (int)blockSize);
+							sendingBlock = new byte[blockSize];
+							data.Read(sendingBlock, 0, (int)blockSize);
 						}
 						else {
 							blockSize = dataLength - sendingOffset;
-							temp = new byte[blockSize];
-							data.Read(temp, 0, (int)blockSize);
+							sendingBlock = new byte[blockSize];
+							data.Read(sendingBlock, 0, (int)blockSize);
 						}
 
 						//send it
-						_port.Send(temp);
+						_port.Send(sendingBlock);
 
 						//set the amount of stuff sent
 						_lastBlockSize = (int)blockSize;

@@ -178,20 +178,20 @@ namespace Quabedor.Communication.Connection2
 		{
 			get
 			{
-                FlowControl temp = Quabedor.Communication.FlowControl.None;
+                FlowControl flowControl = Quabedor.Communication.FlowControl.None;
                 if (this._serialOptions.FlowControlCtsRts && this._serialOptions.FlowControlXonXoff)
                 {
-                    temp = Quabedor.Communication.FlowControl.Both;
+                    flowControl = Quabedor.Communication.FlowControl.Both;
                 }
                 else if (this._serialOptions.FlowControlXonXoff && !this._serialOptions.FlowControlCtsRts)
                 {
-                    temp = Quabedor.Communication.FlowControl.Software;
+                    flowControl = Quabedor.Communication.FlowControl.Software;
                 }
                 else if (!this._serialOptions.FlowControlXonXoff && this._serialOptions.FlowControlCtsRts)
                 {
-                    temp = Quabedor.Communication.FlowControl.Hardware;
+                    flowControl = Quabedor.Communication.FlowControl.Hardware;
                 }
-                return temp;
+                return flowControl;
 			}
 
 			set
@@ -267,16 +267,12 @@ namespace Quabedor.Communication.Connection2
 
         public bool IsOpen()
         {
-            bool temp;
-            temp = this._serial.IsOpen;
-
-            return temp;
+            return this._serial.IsOpen;
         }
 
         public bool IsBusy()
         {
-            bool temp = _isBusy;
-            return temp;
+            return this._isBusy;
         }
 
         public void Send(string dataToSend)

@@ -94,12 +94,10 @@ namespace Quabedor.Communication.FileTransfers
 		{
 			get
 			{
-				bool temp;
 				lock(this)
 				{
-					temp = this._completed;
+					return this._completed;
 				}
-				return temp;
 			}
 		}
 

@@ -35,9 +35,7 @@ namespace Quabedor.Communication.FileTransfers
             {
                 SerialInfo sInfo = (SerialInfo)commInfo;
 
-                SaxZModemFileTransfer ztransfer = new SaxZModemFileTransfer(sInfo);
-
-                return ztransfer;
+                return new SaxZModemFileTransfer(sInfo);
             }
 
             return null;
