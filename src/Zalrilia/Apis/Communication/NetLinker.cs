@@ -236,8 +236,7 @@ namespace Zalrilia.Apis.Communication {
                 return;
             }
             RecordSet rs = SetLoginParam(userName, password, version, false);
-            RecordSet rs2 = SetLoginParam(userName, password, version, true);
-            m_Credential = rs2;
+            m_Credential = SetLoginParam(userName, password, version, true);
             Login(rs);
             this.userName = userName;
             userPassword = password;
@@ -247,13 +246,12 @@ namespace Zalrilia.Apis.Communication {
 
         private RecordSet SetLoginParam(string userName, string password, string version, bool relogin) {
             int functioncode = (int)Function.LogOn;
-            int relogin2 = 0;
+            int reloginValue = 0;
             if (relogin) {
-                relogin2 = 1;
+                reloginValue = 1;
             }
             var items = RequestItemsType.RequestLogOnItems;
-            RecordSet rs = NetLinkerFunction.BuildRecordSet(items, new string[] { functioncode.ToString(), userName, password, version, ConnectedEndPoint.Address, ConnectedEndPoint.Port.ToString(), relogin2.ToString() });
-            return rs;
+            return NetLinkerFunction.BuildRecordSet(items, new string[] { functioncode.ToString(), userName, password, version, ConnectedEndPoint.Address, ConnectedEndPoint.Port.ToString(), reloginValue.ToString() });
         }
 
         /// <summary>
@@ -281,14 +279,14 @@ namespace Zalrilia.Apis.Communication {
         /// <param name="old"></param>
         /// <returns></returns>
         public bool IsPassWord(string old) {
-            bool flag = false;
+            bool isOriginal = false;
             if (userPassword == "") {
-                flag = false;
+                isOriginal = false;
             }
             if (old == userPassword) {
-                flag = true;
+                isOriginal = true;
             }
-            return flag;
+            return isOriginal;
         }
 
 
@@ -304,8 +302,7 @@ namespace Zalrilia.Apis.Communication {
         /// </summary>
         public void SetNewPassWord() {
             userPassword = newpassword;
-            RecordSet rs = SetLoginParam(userName, userPassword, version, true);
-            m_Credential = rs;
+            m_Credential = SetLoginParam(userName, userPassword, version, true);
         }
 
         /// <summary>
@@ -430,8 +427,7 @@ namespace Zalrilia.Apis.Communication {
         private void ResponseNetEvents(NetEventType code) {
             if (code == NetEventType.Disabled) {
                 m_Enabled = false;
-                ServerInfo server = GetMainServer();
-                currentServerInfo = server;
+                currentServerInfo = GetMainServer();
             }
             if (code == NetEventType.Enabled) {
                 if (Id == Application && m_Credential != null) {
