@@ -203,7 +203,6 @@ namespace SelneRen.USP.Communication
 
         public bool Disconnect()
         {
-            bool ret = true;
             m_wait_receive = false;
             m_wait_error = false;
             if (m_wait_response_thread != null && m_wait_response_thread != Thread.CurrentThread)
@@ -215,13 +214,12 @@ namespace SelneRen.USP.Communication
                 SkanItUSBClose(m_usb);
                 m_usb = IntPtr.Zero;
             }
-            return ret;
+            return true;
         }
 
         public bool Reset()
         {
-            bool ret = false;
-            return ret;
+            return false;
         }
 
         public bool Abort()
